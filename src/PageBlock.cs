@@ -198,7 +198,7 @@ namespace Alleza.PDFViewer
 
 		private void _worker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			cleanup();
+			cleanupStage2();
 		}
 
 		#endregion
