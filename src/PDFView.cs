@@ -17,6 +17,9 @@ namespace Alleza.PDFViewer
             _canvas = new Canvas();
             _canvas.Dock = DockStyle.Fill;
             Controls.Add(_canvas);
+            _canvas.Resize += new EventHandler(canvas_Resize);
+            _canvas.Scroll += new ScrollEventHandler(canvas_Scroll);
+            _canvas.MouseWheel += new MouseEventHandler(canvas_Scroll);
             HighlightColor = SystemColors.Highlight;
             _selection = new TextSelection(this);
         }
@@ -34,18 +37,70 @@ namespace Alleza.PDFViewer
         public Color HighlightColor { get; set; }
 
         /// <summary>
-        /// The page in view (from 1); set shows the block holding that page.
+        /// Which pages stand side by side in a block.
+        /// </summary>
+        public View View
+        {
+            get { return _view; }
+            set
+            {
+                _view = value;
+                reshow();
+            }
+        }
+
+        public Zoom Zoom
+        {
+            get { return _zoom; }
+            set
+            {
+                _zoom = value;
+                reshow();
+            }
+        }
+
+        /// <summary>
+        /// All blocks one under the other in one scroll area, else one block at a time.
+        /// </summary>
+        public bool Continuous
+        {
+            get { return _continuous; }
+            set
+            {
+                _continuous = value;
+                reshow();
+            }
+        }
+
+        /// <summary>
+        /// The first page of the block in view (from 1; in continuous mode the block at the top of
+        /// the visible area); set shows the block holding that page.
         /// </summary>
         public int PageNumber
         {
-            get { return startPage(blockOf(_pageNumber)); }
+            get
+            {
+                int height = pictureHeight();
+                if (_continuous && height > 0)
+                    return startPage(Math.Min(_canvas.VisibleArea.Top / height, blockOf(_document.PageCount)));
+
+                return startPage(blockOf(_pageNumber));
+            }
             set
             {
                 if (value < 1 || value > _document.PageCount)
                     return;
 
                 _pageNumber = value;
+                int height = pictureHeight();
+                if (_continuous && height > 0)
+                    _canvas.scrollToPosition(new Point(-_canvas.AutoScrollPosition.X, blockOf(value) * height));
                 updateBlocks();
+
+                // before the first block is drawn the canvas can't place the others
+                PageBlock block = getPageBlock(blockOf(value));
+                if (_continuous && !block.IsLoaded)
+                    block.EnsureVisible = true;
             }
         }
 
@@ -70,10 +125,7 @@ namespace Alleza.PDFViewer
 
         public void close()
         {
-            foreach (int tag in new List<int>(_blocks.Keys))
-                dropBlock(tag);
-
-            _canvas.clear();
+            dropBlocks();
             _selection.clearSelection();
             _document.unload();
         }
@@ -121,6 +173,44 @@ namespace Alleza.PDFViewer
         void block_Loaded(object sender, EventArgs e)
         {
             drawBlock((PageBlock)sender);
+            updateBlocks();
+        }
+
+        void canvas_Resize(object sender, EventArgs e)
+        {
+            if (_zoom == Zoom.FitPage || _zoom == Zoom.FitWidth || _zoom == Zoom.FitContent)
+            {
+                showContent();
+                draw();
+            }
+            updateBlocks();
+        }
+
+        void canvas_Scroll(object sender, EventArgs e)
+        {
+            updateBlocks();
+        }
+
+        /// <summary>
+        /// Shows the current page again under changed settings.
+        /// </summary>
+        void reshow()
+        {
+            int pageNumber = PageNumber;
+            dropBlocks();
+            _canvas.Continuous = _continuous;
+            PageNumber = pageNumber;
+            showContent();
+        }
+
+        /// <summary>
+        /// Zoom.FitContent: the current block scrolls to its content when it is drawn next.
+        /// </summary>
+        void showContent()
+        {
+            PageBlock block = getPageBlock(blockOf(PageNumber));
+            if (block != null && _zoom == Zoom.FitContent)
+                block.EnsureVisible = true;
         }
 
         /// <summary>
@@ -128,8 +218,18 @@ namespace Alleza.PDFViewer
         /// </summary>
         void updateBlocks()
         {
+            if (_document.PageCount == 0)
+                return;
+
             int first = blockOf(_pageNumber);
             int last = first;
+            int height = pictureHeight();
+            if (_continuous && height > 0)
+            {
+                Rectangle visible = _canvas.VisibleArea;
+                first = visible.Top / height;
+                last = Math.Min((visible.Bottom - 1) / height, blockOf(_document.PageCount));
+            }
 
             foreach (int tag in new List<int>(_blocks.Keys))
             {
@@ -160,27 +260,82 @@ namespace Alleza.PDFViewer
         {
             _blocks[tag].cleanupNoBlock();
             _blocks.Remove(tag);
+            // a single block's picture is replaced by the next one
+            if (_continuous)
+                _canvas.removeBitmap(tag);
         }
 
-        // View.SinglePage: block n holds page n + 1
+        void dropBlocks()
+        {
+            foreach (int tag in new List<int>(_blocks.Keys))
+                dropBlock(tag);
+
+            _canvas.clear();
+            _canvas.WindowSize = Size.Empty;
+        }
+
+        /// <summary>
+        /// The block that holds the page: SinglePage one page a block, Facing 1-2, 3-4, ...,
+        /// BookView 1, 2-3, 4-5, ...
+        /// </summary>
         int blockOf(int pageNumber)
         {
-            return pageNumber - 1;
+            switch (_view)
+            {
+                case View.Facing:
+                    return (pageNumber - 1) / 2;
+                case View.BookView:
+                    return pageNumber / 2;
+                default:
+                    return pageNumber - 1;
+            }
         }
 
         int startPage(int tag)
         {
-            return tag + 1;
+            switch (_view)
+            {
+                case View.Facing:
+                    return tag * 2 + 1;
+                case View.BookView:
+                    return Math.Max(1, tag * 2);
+                default:
+                    return tag + 1;
+            }
         }
 
         /// <summary>
-        /// Zoom.FitPage: the factor on the block's own size (96-dpi pixels) that fits the canvas.
+        /// The height of a block's picture in continuous mode, 0 before one is drawn.
         /// </summary>
-        float zoomFactor(Size size)
+        int pictureHeight()
+        {
+            return _canvas.WindowSize.Height / Math.Max(1, blockOf(_document.PageCount) + 1);
+        }
+
+        /// <summary>
+        /// The factor on the block's own size (96-dpi pixels) that the zoom mode gives.
+        /// </summary>
+        float zoomFactor(Size size, PDFPage first)
         {
             Size room = _canvas.clientSize() - new Size(2 * _canvas.BitmapMargin, 2 * _canvas.BitmapMargin);
-            return Math.Min((float)room.Width / size.Width, (float)room.Height / size.Height);
+            switch (_zoom)
+            {
+                case Zoom.FitPage:
+                    return Math.Min((float)room.Width / size.Width, (float)room.Height / size.Height);
+                case Zoom.FitWidth:
+                    return (float)room.Width / size.Width;
+                case Zoom.FitContent:
+                    Rectangle content = first.ContentBox;
+                    return Math.Min((float)room.Width / content.Width, (float)room.Height / content.Height);
+                case Zoom.ActualSize:
+                    return 1;
+                default:
+                    return Percents[_zoom - Zoom.Percent25] / 100f;
+            }
         }
+
+        // the zoom of Zoom.Percent25 ... Zoom.Percent400
+        static readonly int[] Percents = { 25, 50, 75, 100, 125, 150, 200, 250, 300, 400 };
 
         /// <summary>
         /// Draws the block's pages side by side into one image and puts it on the canvas.
@@ -199,7 +354,7 @@ namespace Alleza.PDFViewer
             // pages arrive in the order they were loaded
             pages.Sort((a, b) => a.PageNumber.CompareTo(b.PageNumber));
 
-            float factor = zoomFactor(size);
+            float factor = zoomFactor(size, pages[0]);
             List<Rectangle> rects = new List<Rectangle>();
             Size imageSize = Size.Empty;
             foreach (PDFPage page in pages)
@@ -227,10 +382,27 @@ namespace Alleza.PDFViewer
             }
 
             block.Image = image;
+            if (_continuous)
+            {
+                // the widest picture, and room for every block's picture one under the other
+                int width = image.Width;
+                foreach (PageBlock other in _blocks.Values)
+                {
+                    if (other.Image != null)
+                        width = Math.Max(width, other.Image.Width);
+                }
+                int margins = 2 * _canvas.BitmapMargin;
+                _canvas.WindowSize = new Size(width + margins, (image.Height + margins) * (blockOf(_document.PageCount) + 1));
+            }
             _canvas.drawBitmap(image, block.BlockNumber);
 
             if (block.EnsureVisible)
             {
+                if (_zoom == Zoom.FitContent)
+                {
+                    Rectangle content = pages[0].ContentBox;
+                    block.EnsureVisibleLocation = new Point((int)(content.X * factor), (int)(content.Y * factor));
+                }
                 _canvas.ensureVisible(block.BlockNumber, block.EnsureVisibleLocation);
                 block.EnsureVisible = false;
             }
@@ -242,5 +414,8 @@ namespace Alleza.PDFViewer
         PageLoader _loader;
         Dictionary<int, PageBlock> _blocks = new Dictionary<int, PageBlock>();
         int _pageNumber;
+        View _view;
+        Zoom _zoom;
+        bool _continuous;
     }
 }

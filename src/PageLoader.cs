@@ -22,7 +22,8 @@ namespace Alleza.PDFViewer
 
         public void loadPage(int pageNumber)
         {
-            if (!_queue.Contains(pageNumber))
+            // a page already loading comes to whichever block asks for it now
+            if (!_queue.Contains(pageNumber) && pageNumber != _loading)
                 _queue.Add(pageNumber);
             loadNext();
         }
@@ -42,9 +43,9 @@ namespace Alleza.PDFViewer
             if (_worker.IsBusy || _queue.Count == 0)
                 return;
 
-            int pageNumber = _queue[0];
+            _loading = _queue[0];
             _queue.RemoveAt(0);
-            _worker.RunWorkerAsync(pageNumber);
+            _worker.RunWorkerAsync(_loading);
         }
 
         void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -54,6 +55,7 @@ namespace Alleza.PDFViewer
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            _loading = 0;
             PageLoadedEventArgs args = new PageLoadedEventArgs((PDFPage)e.Result);
             if (PageLoaded != null)
                 PageLoaded(this, args);
@@ -68,6 +70,7 @@ namespace Alleza.PDFViewer
         PDFDocument _document;
         BackgroundWorker _worker;
         List<int> _queue = new List<int>();
+        int _loading;
     }
 
     public class PageLoadedEventArgs : EventArgs

@@ -31,17 +31,16 @@ namespace Alleza.PDFViewer.Tests
             Application.DoEvents();
         }
 
-        /// <summary>
-        /// Opens a Letter-size PDF with a page for each text (lines split by '\n', 20 pt apart from
-        /// y 700, 12 pt Helvetica) and waits for the first block.
-        /// </summary>
         public void Open(params string[] pages)
         {
             _fileName = Pdf(pages);
             Assert.True(View.open(_fileName));
-            WaitFor(0);
         }
 
+        /// <summary>
+        /// A Letter-size PDF with a page for each text (lines split by '\n', 20 pt apart from y 700,
+        /// 12 pt Helvetica).
+        /// </summary>
         public static string Pdf(params string[] pages)
         {
             PdfDocumentBuilder builder = new PdfDocumentBuilder();

@@ -11,7 +11,7 @@ namespace Alleza.PDFViewer.Tests
             using (Host host = new Host())
             {
                 host.Open("Hello world", "Second page", "Third page");
-                Bitmap bitmap = host.View.Canvas.findBitmap(0);
+                Bitmap bitmap = host.WaitFor(0);
                 Size room = host.View.Canvas.clientSize() - new Size(4, 4);
                 Assert.True(bitmap.Width <= room.Width && bitmap.Height <= room.Height);
                 Assert.True(bitmap.Width >= room.Width - 1 || bitmap.Height >= room.Height - 1);
