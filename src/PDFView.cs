@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using AllezaPDFCore;
 
 namespace Alleza.PDFViewer
 {
@@ -125,9 +126,58 @@ namespace Alleza.PDFViewer
 
         public void close()
         {
+            _searchText = null;
             dropBlocks();
             _selection.clearSelection();
             _document.unload();
+        }
+
+        /// <summary>
+        /// Finds the text from the page in view on, or from the last hit on when the same text is
+        /// searched again, page by page round the document once; selects the hit found and
+        /// scrolls to it. False, after a message, when no page holds the text.
+        /// </summary>
+        public bool search(string text, SearchDirection direction)
+        {
+            bool forward = direction == SearchDirection.SearchForward;
+            bool again = text == _searchText;
+            int start = again ? _searchPage : PageNumber;
+            int count = _document.PageCount;
+
+            // a search again ends on its start page, for the hits before (after) the last one
+            for (int i = 0; i < (again ? count + 1 : count); i++)
+            {
+                int pageNumber = (start - 1 + (forward ? i : count * 2 - i)) % count + 1;
+                PDFPage page = findPage(pageNumber);
+                bool loadedForSearch = page == null;
+                if (loadedForSearch)
+                    page = _document.loadPage(pageNumber);
+
+                List<Box> hits = page.search(text) ? page.SearchHits : new List<Box>();
+                int index = forward ? 0 : hits.Count - 1;
+                if (i == 0 && again)
+                    index = _searchHit + (forward ? 1 : -1);
+
+                bool found = index >= 0 && index < hits.Count;
+                if (found)
+                {
+                    _searchText = text;
+                    _searchPage = pageNumber;
+                    _searchHit = index;
+                    _hit = hits[index];
+                    PageNumber = pageNumber;
+                    getPageBlock(blockOf(pageNumber)).EnsureVisible = true;
+                    _selection.select(page, _hit);
+                }
+
+                if (loadedForSearch)
+                    _document.unloadPage(page, false);
+                if (found)
+                    return true;
+            }
+
+            ShowInfo.ShowMessage("\"" + text + "\" was not found.");
+            return false;
         }
 
         /// <summary>
@@ -403,6 +453,14 @@ namespace Alleza.PDFViewer
                     Rectangle content = pages[0].ContentBox;
                     block.EnsureVisibleLocation = new Point((int)(content.X * factor), (int)(content.Y * factor));
                 }
+                // the search hit, in page points, where its page was drawn
+                int hitPage = pages.FindIndex(page => page.PageNumber == _searchPage);
+                if (_hit != null && hitPage >= 0)
+                {
+                    Box box = pages[hitPage].transform(_hit);
+                    block.EnsureVisibleLocation = new Point(rects[hitPage].X + (int)box.left, (int)box.top);
+                    _hit = null;
+                }
                 _canvas.ensureVisible(block.BlockNumber, block.EnsureVisibleLocation);
                 block.EnsureVisible = false;
             }
@@ -414,6 +472,11 @@ namespace Alleza.PDFViewer
         PageLoader _loader;
         Dictionary<int, PageBlock> _blocks = new Dictionary<int, PageBlock>();
         int _pageNumber;
+        string _searchText;
+        int _searchPage;
+        int _searchHit;
+        // the search hit to scroll to when its block is drawn
+        Box _hit;
         View _view;
         Zoom _zoom;
         bool _continuous;
