@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Text;
 using AllezaPDFCore;
 
@@ -49,13 +51,30 @@ namespace Alleza.PDFViewer
         public string getText()
         {
             StringBuilder text = new StringBuilder();
+            eachPage(page => text.Append(page.getText()));
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// Writes every page's text, in page order, to the file.
+        /// </summary>
+        public void save(string fileName)
+        {
+            using (StreamWriter file = new StreamWriter(fileName))
+                eachPage(page => page.save(file));
+        }
+
+        /// <summary>
+        /// Loads each page in turn for the call and unloads it after.
+        /// </summary>
+        void eachPage(Action<PDFPage> use)
+        {
             for (int i = 1; i <= PageCount; i++)
             {
                 PDFPage page = loadPage(i);
-                text.Append(page.getText());
+                use(page);
                 unloadPage(page, true);
             }
-            return text.ToString();
         }
 
         readonly DocumentWrapper _document = new DocumentWrapper();
