@@ -98,10 +98,9 @@ namespace Alleza.PDFViewer
                     _canvas.scrollToPosition(new Point(-_canvas.AutoScrollPosition.X, blockOf(value) * height));
                 updateBlocks();
 
-                // before the first block is drawn the canvas can't place the others
-                PageBlock block = getPageBlock(blockOf(value));
-                if (_continuous && !block.IsLoaded)
-                    block.EnsureVisible = true;
+                // before a block is drawn the canvas can't place it: it is scrolled to once drawn
+                if (_continuous && height == 0)
+                    getPageBlock(blockOf(value)).EnsureVisible = true;
             }
         }
 

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using AllezaPDFCore;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
@@ -55,6 +56,21 @@ namespace Alleza.PDFViewer.Tests
             string fileName = Path.GetTempFileName();
             File.WriteAllBytes(fileName, builder.Build());
             return fileName;
+        }
+
+        /// <summary>
+        /// Page 1 of a PDF made of the text, loaded by the core.
+        /// </summary>
+        public static PageWrapper CorePage(string text)
+        {
+            string fileName = Pdf(text);
+            DocumentWrapper document = new DocumentWrapper();
+            Assert.True(document.open(fileName));
+            PageWrapper page = new PageWrapper(document);
+            page.load(1);
+            document.Dispose();
+            File.Delete(fileName);
+            return page;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using AllezaPDFCore;
 using Xunit;
@@ -34,10 +35,10 @@ namespace Alleza.PDFViewer.Tests
         [Fact]
         public void CoreSearchIsCaseInsensitiveAndBoxesEachHitWhereItsLettersStand()
         {
-            PageWrapper page = CoreTests.Page("Hello world, WORLD");
+            PageWrapper page = Host.CorePage("Hello world, WORLD");
             Assert.False(page.searchText(""));
             Assert.True(page.searchText("World"));
-            System.Collections.Generic.List<Box> hits = new System.Collections.Generic.List<Box>();
+            List<Box> hits = new List<Box>();
             page.getSearchHits(hits, 1.0f);
             Assert.Equal(2, hits.Count);
             // Helvetica 12 pt from x 72 on the baseline y 700 of a 792 pt page: "Hello " is

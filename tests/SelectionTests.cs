@@ -43,7 +43,7 @@ namespace Alleza.PDFViewer.Tests
         [Fact]
         public void CoreSelectionFindsTheLetterUnderAPointAndTakesEndsInEitherOrder()
         {
-            PageWrapper page = CoreTests.Page("Hello world\nnext line");
+            PageWrapper page = Host.CorePage("Hello world\nnext line");
             // at scale 2 "Hello world" stands from x 144 on the baseline at y 184
             Selection h = page.getSelection(new Point(146, 180), 2.0f);
             Assert.Equal("H", page.getSelectedText(h, h));
