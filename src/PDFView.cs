@@ -83,7 +83,7 @@ namespace Alleza.PDFViewer
             {
                 int height = pictureHeight();
                 if (_continuous && height > 0)
-                    return startPage(Math.Min(_canvas.VisibleArea.Top / height, blockOf(_document.PageCount)));
+                    return startPage(Math.Min(_canvas.VisibleArea.Top / height, lastBlock()));
 
                 return startPage(blockOf(_pageNumber));
             }
@@ -277,7 +277,7 @@ namespace Alleza.PDFViewer
             {
                 Rectangle visible = _canvas.VisibleArea;
                 first = visible.Top / height;
-                last = Math.Min((visible.Bottom - 1) / height, blockOf(_document.PageCount));
+                last = Math.Min((visible.Bottom - 1) / height, lastBlock());
             }
 
             foreach (int tag in new List<int>(_blocks.Keys))
@@ -353,12 +353,17 @@ namespace Alleza.PDFViewer
             }
         }
 
+        int lastBlock()
+        {
+            return blockOf(_document.PageCount);
+        }
+
         /// <summary>
         /// The height of a block's picture in continuous mode, 0 before one is drawn.
         /// </summary>
         int pictureHeight()
         {
-            return _canvas.WindowSize.Height / Math.Max(1, blockOf(_document.PageCount) + 1);
+            return _canvas.WindowSize.Height / Math.Max(1, lastBlock() + 1);
         }
 
         /// <summary>
@@ -441,7 +446,7 @@ namespace Alleza.PDFViewer
                         width = Math.Max(width, other.Image.Width);
                 }
                 int margins = 2 * _canvas.BitmapMargin;
-                _canvas.WindowSize = new Size(width + margins, (image.Height + margins) * (blockOf(_document.PageCount) + 1));
+                _canvas.WindowSize = new Size(width + margins, (image.Height + margins) * (lastBlock() + 1));
             }
             _canvas.drawBitmap(image, block.BlockNumber);
 

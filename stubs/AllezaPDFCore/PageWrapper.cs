@@ -130,12 +130,7 @@ namespace AllezaPDFCore
         public void getSearchHits(List<Box> hits, float scale)
         {
             foreach (int[] hit in _hits)
-            {
-                Box box = letterBox(hit[0], scale);
-                for (int i = hit[0] + 1; i <= hit[1]; i++)
-                    box = union(box, letterBox(i, scale));
-                hits.Add(box);
-            }
+                hits.Add(span(hit[0], hit[1], scale));
         }
 
         /// <summary>
@@ -146,10 +141,7 @@ namespace AllezaPDFCore
             if (_letters.Count == 0)
                 return new Box { right = Width, bottom = Height };
 
-            Box box = letterBox(0, 1.0f);
-            for (int i = 1; i < _letters.Count; i++)
-                box = union(box, letterBox(i, 1.0f));
-            return box;
+            return span(0, _letters.Count - 1, 1.0f);
         }
 
         public Selection getSelection(Point point, float scale)
@@ -236,6 +228,17 @@ namespace AllezaPDFCore
         {
             Glyph glyph = _letters[i];
             return new Box { left = glyph.Left * scale, top = glyph.Top * scale, right = glyph.Right * scale, bottom = glyph.Bottom * scale };
+        }
+
+        /// <summary>
+        /// The union of the boxes of letters first to last.
+        /// </summary>
+        Box span(int first, int last, float scale)
+        {
+            Box box = letterBox(first, scale);
+            for (int i = first + 1; i <= last; i++)
+                box = union(box, letterBox(i, scale));
+            return box;
         }
 
         static Box union(Box a, Box b)
