@@ -185,6 +185,8 @@ namespace Alleza.PDFViewer
                 }
 
                 unsubscribeEvents(picture);
+                picture.ContextMenu.Dispose();
+                picture.Dispose();
                 updateFilledArea();
             }
         }
@@ -197,8 +199,10 @@ namespace Alleza.PDFViewer
         public void clear()
         {
             // Every child control is cast to PictureBox; adding any other control type here would
-            // throw.
-            foreach (PictureBox picture in Controls)
+            // throw. They are copied out first, because a disposed control leaves Controls.
+            PictureBox[] pictures = new PictureBox[Controls.Count];
+            Controls.CopyTo(pictures, 0);
+            foreach (PictureBox picture in pictures)
             {
                 if (picture.Image != null)
                 {
@@ -207,9 +211,12 @@ namespace Alleza.PDFViewer
                 }
 
                 unsubscribeEvents(picture);
+                picture.ContextMenu.Dispose();
+                picture.Dispose();
             }
 
             Controls.Clear();
+            updateFilledArea();
         }
 
         public void ensureVisible(int tag)
@@ -418,7 +425,7 @@ namespace Alleza.PDFViewer
         void setPictureSize(PictureBox picture, int width, int height)
         {
             // avoid unnecessary changes
-            if (picture.Width == width && picture.Height == height)
+            if (picture.Width == width + PictureMargin * 2 && picture.Height == height + PictureMargin * 2)
                 return;
 
             picture.Width = width + PictureMargin * 2;
@@ -449,8 +456,8 @@ namespace Alleza.PDFViewer
         Rectangle getPictureBoxArea(PictureBox picture)
         {
             Rectangle rect = picture.Bounds;
-            // Only the vertical scroll is removed, so X stays in client coordinates.
-            rect.Offset(0, -AutoScrollPosition.Y);
+            // Removes the scroll offset, so the area is in content coordinates.
+            rect.Offset(-AutoScrollPosition.X, -AutoScrollPosition.Y);
             return rect;
         }
 

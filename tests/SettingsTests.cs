@@ -52,8 +52,10 @@ namespace Alleza.PDFViewer.Tests
                 Host.Until(() => host.View.Canvas.findBitmap(0).Height >= room(host).Height - 1);
 
                 int width = room(host).Width;
+                Control picture = host.View.Canvas.Controls[0];
                 host.View.Zoom = Zoom.FitWidth;
                 Assert.InRange(host.WaitFor(0).Width, width - 1, width);
+                Assert.True(picture.IsDisposed);
 
                 host.View.Zoom = Zoom.ActualSize;
                 Assert.Equal(816, host.WaitFor(0).Width);
@@ -90,6 +92,8 @@ namespace Alleza.PDFViewer.Tests
                 Canvas canvas = host.View.Canvas;
                 int height = bitmap.Height + 4;
                 Assert.Equal(new Size(bitmap.Width + 4, 4 * height), canvas.WindowSize);
+                PictureBox first = canvas.Controls.Cast<PictureBox>().Single(picture => (int)picture.Tag == 0);
+                ContextMenu menu = first.ContextMenu;
 
                 canvas.AutoScrollPosition = new Point(0, height + height / 2);
                 typeof(ScrollableControl).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -99,6 +103,8 @@ namespace Alleza.PDFViewer.Tests
                 Assert.Equal(height, canvas.getBitmapPosition(1).Y);
                 Assert.Equal(2 * height, canvas.getBitmapPosition(2).Y);
                 Assert.False(canvas.hasBitmap(0));
+                Assert.True(first.IsDisposed);
+                Assert.Empty(menu.MenuItems);
                 Assert.Null(host.View.getPageBlock(0));
                 Assert.Equal(2, host.View.PageNumber);
 
