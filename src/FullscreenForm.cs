@@ -6,7 +6,7 @@ namespace Alleza.PDFViewer
 {
 	/// <summary>
 	/// Borrows the view's canvas control rather than copying it, so the canvas lives here until
-	/// Escape returns it.
+	/// the form closes and returns it.
 	/// </summary>
 	public class FullscreenForm : Form
 	{
@@ -28,6 +28,7 @@ namespace Alleza.PDFViewer
 
 			this.Resize += new EventHandler(FullscreenForm_Resize);
 			KeyDown += new KeyEventHandler(FullscreenForm_KeyDown);
+			FormClosing += new FormClosingEventHandler(FullscreenForm_FormClosing);
 		}
 		public static void show(PDFView view)
 		{
@@ -44,6 +45,11 @@ namespace Alleza.PDFViewer
 				this.restoreState(this._mainView.Canvas);
 				this.Close();
 			}
+		}
+		private void FullscreenForm_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			// However the form is closed, the canvas goes back before the form disposes it.
+			this.restoreState(this._mainView.Canvas);
 		}
 		private void FullscreenForm_Resize(object sender, EventArgs e)
 		{

@@ -24,7 +24,7 @@ namespace Alleza.PDFViewer.Tests
         }
 
         [Fact]
-        public void FullScreenDrawsThePageForTheFormAndEscapeGivesTheCanvasBack()
+        public void FullScreenDrawsThePageForTheFormAndEscapeOrClosingGivesTheCanvasBack()
         {
             using (Host host = new Host())
             {
@@ -44,6 +44,11 @@ namespace Alleza.PDFViewer.Tests
                 Assert.Same(host.View, canvas.Parent);
                 Assert.Equal(size, canvas.Size);
                 Host.Until(() => canvas.findBitmap(0).Height == height);
+
+                FullscreenForm.show(host.View);
+                ((Form)canvas.Parent).Close();
+                Assert.Same(host.View, canvas.Parent);
+                Assert.False(canvas.IsDisposed);
             }
         }
     }
