@@ -121,6 +121,8 @@ namespace Alleza.PDFViewer
                     _page.draw(bitmap, scale);
                     // Keeps a copy of the clean render, because the caller's bitmap may later have
                     // selection drawn over it.
+                    if (_offscreen != null)
+                        _offscreen.Dispose();
                     _offscreen = copyBitmap(bitmap);
                     _scale = scale;
                 }
@@ -168,13 +170,25 @@ namespace Alleza.PDFViewer
 
         public void save(StreamWriter file)
         {
-            string str = _page.getText();
-            file.Write(StringConversion.convertStringToUTF(str));
+            lock (_lockObj)
+            {
+                if (_disposed)
+                    return;
+
+                string str = _page.getText();
+                file.Write(StringConversion.convertStringToUTF(str));
+            }
         }
 
         public string getText()
         {
-            return StringConversion.convertStringToUTF(_page.getText());
+            lock (_lockObj)
+            {
+                if (_disposed)
+                    return null;
+
+                return StringConversion.convertStringToUTF(_page.getText());
+            }
         }
 
         public Selection getSelection(Point location)
@@ -224,7 +238,13 @@ namespace Alleza.PDFViewer
 
         public string getSelectedText(Selection start, Selection end)
         {
-            return StringConversion.convertStringToUTF(_page.getSelectedText(start, end));
+            lock (_lockObj)
+            {
+                if (_disposed)
+                    return null;
+
+                return StringConversion.convertStringToUTF(_page.getSelectedText(start, end));
+            }
         }
 
         public Box transform(Box box)
@@ -289,6 +309,8 @@ namespace Alleza.PDFViewer
             graphics.FillRectangle(brush, selection);
             graphics.DrawRectangle(pen, selection);
             graphics.Dispose();
+            pen.Dispose();
+            brush.Dispose();
         }
 
         void drawBitmap(Bitmap source, Bitmap destination)
