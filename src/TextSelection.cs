@@ -198,12 +198,12 @@ namespace Alleza.PDFViewer
 			if (_selectionStart == null)
 				return; // not selecting
 
-			// Ignore moves until the mouse has left the selection end
-			if (_selectionEnd != null && isPointInBox(e.Location, _selectionEnd.box))
-				return;
-
 			PDFPage page = getPage(e);
 			if (page == null)
+				return;
+
+			// Ignore moves until the mouse has left the selection end
+			if (_selectionEnd != null && page.PageNumber == _endPageNumber && isPointInBox(e.Location, _selectionEnd.box))
 				return;
 
 			Selection selection = page.getSelection(e.Location);
