@@ -66,15 +66,13 @@ namespace Alleza.PDFViewer
 
 		void Canvas_SelectionStarted(object sender, SelectionEventArgs e)
 		{
-			PDFPage page = null;
-			
 			// Starting a new drag drops any earlier selection and redraws first.
 			if ((_selectionStart != null) || (_selectAll == true))
 			{
 				clearSelection();			
 			}
 
-			page = getPage(e);
+			PDFPage page = getPage(e);
 			if (page == null)
 				return;
 			
@@ -108,12 +106,10 @@ namespace Alleza.PDFViewer
 		{
 			if (_selectAll)
 			{
-				string returnString = "";
-				PDFDocument dept = _view.Document;
-                returnString = dept.getText();
+				string text = _view.Document.getText();
 
-				if (!string.IsNullOrEmpty(returnString))
-					Clipboard.SetText(returnString, TextDataFormat.UnicodeText);
+				if (!string.IsNullOrEmpty(text))
+					Clipboard.SetText(text, TextDataFormat.UnicodeText);
 			}
 			else if (_selectionStart != null && _selectionEnd != null)
 			{
