@@ -78,10 +78,9 @@ namespace Alleza.PDFViewer
             get
             {
                 Rectangle visible = ClientRectangle;
-                Point translation = AutoScrollPosition;
                 // AutoScrollPosition is negative while scrolled, so offsetting by its negation
                 // moves the client rectangle into content coordinates.
-                visible.Offset(-translation.X, -AutoScrollPosition.Y);
+                visible.Offset(-AutoScrollPosition.X, -AutoScrollPosition.Y);
                 return visible;
             }
         }
@@ -267,7 +266,7 @@ namespace Alleza.PDFViewer
         {
             // Setting AutoScrollPosition takes positive offsets, although reading it gives
             // negative ones.
-            AutoScrollPosition = new Point(position.X, position.Y);
+            AutoScrollPosition = position;
         }
 
         public void centerBitmap(int tag)
@@ -312,7 +311,7 @@ namespace Alleza.PDFViewer
             if (args != null && SelectionStarted != null)
                 SelectionStarted(this, args);
 
-            PictureBox picture = ((PictureBox)sender);
+            PictureBox picture = (PictureBox)sender;
             // Releasing the mouse capture lets a drag send its move and up events to whichever
             // page is under the cursor, so a selection can cross pages.
             picture.Capture = false;
@@ -523,8 +522,7 @@ namespace Alleza.PDFViewer
                 // Removes the margin so the location is measured from the bitmap's top-left, not
                 // the PictureBox's.
                 location.Offset(-BitmapMargin, -BitmapMargin);
-                SelectionEventArgs args = new SelectionEventArgs(location, (int)picture.Tag);
-                return args;
+                return new SelectionEventArgs(location, (int)picture.Tag);
             }
 
             // Only the left button produces selection events; other buttons give null and raise

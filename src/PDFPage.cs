@@ -45,8 +45,7 @@ namespace Alleza.PDFViewer
             get
             {
                 // Points divided by 72 give inches, so 612 x 792 points gives "8.5 x 11 in".
-                string size = string.Format("{0:0.##} x {1:0.##} in", _width / 72.0f, _height / 72.0f);
-                return size;
+                return string.Format("{0:0.##} x {1:0.##} in", _width / 72.0f, _height / 72.0f);
             }
         }
 
@@ -111,7 +110,7 @@ namespace Alleza.PDFViewer
 
                 // The scale comes from the bitmap width against the page width in points, so a
                 // 1224-pixel bitmap of a 612-point page draws at 2.0.
-                float scale = (float)bitmap.Width / (float)_width;
+                float scale = (float)bitmap.Width / _width;
 
                 // The page is rendered only when the scale changes; at the same scale the cached
                 // copy is drawn again, so content drawn into the bitmap afterwards does not get
@@ -144,7 +143,7 @@ namespace Alleza.PDFViewer
 
                 // Selection boxes are asked for at the bitmap's own scale, so they line up with
                 // its pixels.
-                float scale = (float)bitmap.Width / (float)_width;
+                float scale = (float)bitmap.Width / _width;
 
                 List<Box> boxes = new List<Box>();
                 _page.getSelectionBoxes(start, end, boxes, scale);
@@ -290,8 +289,7 @@ namespace Alleza.PDFViewer
 
         Bitmap copyBitmap(Bitmap source)
         {
-            Bitmap bitmap = new Bitmap(source);
-            return bitmap;
+            return new Bitmap(source);
         }
 
         Bitmap createBitmap(Size size)

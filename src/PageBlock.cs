@@ -147,7 +147,7 @@ namespace Alleza.PDFViewer
 			PageRect pageRect = findPageRect(pageNumber);
 			// An unknown page number gives Rectangle.Empty, which contains no point, so hit tests
 			// miss it.
-			return pageRect == null ? Rectangle.Empty : (Rectangle)pageRect.Rect;
+			return pageRect == null ? Rectangle.Empty : pageRect.Rect;
 		}
 
 		public void cleanupNoBlock()
