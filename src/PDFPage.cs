@@ -297,9 +297,9 @@ namespace Alleza.PDFViewer
             return new Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
         }
 
-        public void drawSelection(Bitmap offscreen, Rectangle selection, Color color)
+        public void drawSelection(Bitmap bitmap, Rectangle selection, Color color)
         {
-            Graphics graphics = Graphics.FromImage(offscreen);
+            Graphics graphics = Graphics.FromImage(bitmap);
             Pen pen = new Pen(color);
             // Alpha 64 out of 255 gives about a quarter-opaque fill, so the text stays readable
             // under the highlight.
