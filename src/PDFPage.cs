@@ -169,14 +169,8 @@ namespace Alleza.PDFViewer
 
         public void save(StreamWriter file)
         {
-            lock (_lockObj)
-            {
-                if (_disposed)
-                    return;
-
-                string str = _page.getText();
-                file.Write(StringConversion.convertStringToUTF(str));
-            }
+            // getText reads under the lock and gives null, which writes nothing, once unloaded.
+            file.Write(getText());
         }
 
         public string getText()
