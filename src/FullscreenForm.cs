@@ -40,9 +40,7 @@ namespace Alleza.PDFViewer
 		{
 			if(e.KeyCode == Keys.Escape)
 			{
-				// Restore before Close so the canvas is reparented back instead of being disposed
-				// with this form.
-				this.restoreState(this._mainView.Canvas);
+				// FormClosing gives the canvas back before the form disposes it.
 				this.Close();
 			}
 		}
